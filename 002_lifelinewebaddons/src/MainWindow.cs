@@ -11,6 +11,7 @@ namespace lifelineweb_addons
     {
         private TextBox logTextBox;
         private NotifyIcon TrayIcon;
+        private bool started;
         
         public AppSettings AppSettings { get; set; }
 
@@ -50,6 +51,10 @@ namespace lifelineweb_addons
 
         public void MainWindow_Shown(object sender, EventArgs e, String[] args)
         {
+            // Mono raises Shown again when the window is shown or restored; the command runs once.
+            if (started) return;
+            started = true;
+
             // A window state of 0 keeps the helper hidden in the tray; any other value shows the
             // log window.
             if (this.AppSettings.GetWindowState() == 0) this.Hide(); else ShowWindow();
