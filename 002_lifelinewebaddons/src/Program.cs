@@ -1,6 +1,10 @@
 using Newtonsoft.Json;
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace lifelineweb_addons
@@ -38,7 +42,55 @@ namespace lifelineweb_addons
 
         public static void HandleWordCommand(string[] args)
         {
-            throw new NotImplementedException();
+            var path = GetLinkPath(args);
+            var folder = Directory.CreateDirectory(MainWindow.AppSettings.GetWordDocumentPath());
+            var document = new FileInfo(Path.Combine(folder.FullName, path.Split('/').Last()));
+
+            MainWindow.WriteLine($"Téléchargement du document {path}");
+            File.WriteAllBytes(document.FullName, Download(path));
+
+            MainWindow.WriteLine($"Ouverture de {document.Name} dans Word");
+            Process.Start(MainWindow.AppSettings.GetWinWordPath(), $"\"{document.FullName}\"")?.WaitForExit();
+            // A Word that was already running keeps the document open after the started process ends.
+            while (Utils.IsFileLocked(document))
+                Thread.Sleep(1000);
+
+            MainWindow.WriteLine($"Envoi du document {document.Name} à LifelineWeb");
+            Upload(path, document.FullName);
+            MainWindow.WriteLine("Document enregistré");
+        }
+
+        /// <summary>
+        /// In lifelineweb-addons://command/path, the path on LifelineWeb that follows the command's
+        /// segment, a trailing slash dropped.
+        /// </summary>
+        private static string GetLinkPath(string[] args)
+        {
+            var link = args[0].Replace("lifelineweb-addons://", "").TrimEnd('/');
+            return link.Substring(link.IndexOf('/') + 1);
+        }
+
+        public static byte[] Download(string path)
+        {
+            using (var client = CreateLifelineWebClient())
+                return client.DownloadData(path);
+        }
+
+        public static void Upload(string path, string fileName)
+        {
+            using (var client = CreateLifelineWebClient())
+                client.UploadData(path, "PUT", File.ReadAllBytes(fileName));
+        }
+
+        private static WebClient CreateLifelineWebClient()
+        {
+            var url = MainWindow.AppSettings.GetLifelineWebUrl() ?? throw new Exception("L'adresse de LifelineWeb (LifelineWebUrl) n'est pas renseignée dans les paramètres.");
+            var credentials = MainWindow.AppSettings.GetCredentials();
+            return new WebClient
+            {
+                BaseAddress = url.TrimEnd('/') + "/",
+                Credentials = new NetworkCredential(credentials?.Username, credentials?.Password)
+            };
         }
 
         public static void HandleScanCommand(string[] args)
