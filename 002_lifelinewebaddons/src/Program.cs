@@ -1,6 +1,8 @@
+using DevExpress.Pdf;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;
+using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -37,7 +39,47 @@ namespace lifelineweb_addons
 
         public static void HandlePrintCommand(string[] args, string fileName)
         {
-            throw new NotImplementedException();
+            var path = GetLinkPath(args);
+            var folder = Directory.CreateDirectory(MainWindow.AppSettings.GetImpressionDocumentPath());
+            var document = Path.Combine(folder.FullName, fileName);
+
+            MainWindow.WriteLine($"Téléchargement du document {fileName}");
+            File.WriteAllBytes(document, Download(path));
+
+            var printerSettings = new PrinterSettings();
+            var printer = MainWindow.AppSettings.Printer;
+            if (printer?.ShowPrinterSelectionWindow ?? false)
+            {
+                string selectedPrinter = null;
+                MainWindow.Invoke(new Action(() =>
+                {
+                    var printers = PrinterSettings.InstalledPrinters.Cast<string>().ToList();
+                    using (var selectionForm = new SelectionForm(printers, "Choisissez une imprimante", printerSettings.PrinterName))
+                        if (selectionForm.ShowDialog() == DialogResult.OK)
+                            selectedPrinter = selectionForm.SelectedItem;
+                }));
+                if (selectedPrinter == null)
+                {
+                    MainWindow.WriteLine("Impression annulée : aucune imprimante choisie");
+                    return;
+                }
+                printerSettings.PrinterName = selectedPrinter;
+            }
+
+            PaperSource paperSource = null;
+            if (!(printer?.DefaultSettings ?? false))
+                paperSource = printer?.TrayRules?.FirstOrDefault(rule => rule.RuleMatch(fileName, printerSettings.PaperSources) && rule.PaperSourceSuccess != null)?.PaperSourceSuccess;
+
+            var processor = new PdfDocumentProcessor();
+            var password = MainWindow.AppSettings.GetCredentials()?.Password;
+            processor.PasswordRequested += (sender, e) => DevExpressUtils.PdfDocumentProcessor_PasswordRequested(sender, e, password);
+            if (paperSource != null)
+                processor.QueryPageSettings += (sender, e) => DevExpressUtils.OnQueryPageSettings(sender, e, paperSource);
+            processor.LoadDocument(document);
+
+            MainWindow.WriteLine($"Impression sur {printerSettings.PrinterName}, bac : {paperSource?.SourceName ?? "par défaut"}");
+            processor.Print(new PdfPrinterSettings(printerSettings));
+            MainWindow.WriteLine("Impression terminée");
         }
 
         public static void HandleWordCommand(string[] args)
