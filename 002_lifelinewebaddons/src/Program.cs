@@ -137,7 +137,41 @@ namespace lifelineweb_addons
 
         public static void HandleScanCommand(string[] args)
         {
-            throw new NotImplementedException();
+            var path = GetLinkPath(args);
+            var settings = MainWindow.AppSettings;
+            var folder = Directory.CreateDirectory(settings.GetScanPath());
+
+            switch (settings.GetScanType())
+            {
+                case "NAPS2":
+                    var scan = Path.Combine(folder.FullName, DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".pdf");
+                    MainWindow.WriteLine("Numérisation avec NAPS2");
+                    var naps = new ProcessStartInfo(settings.GetNapsConsolePath(), $"-o \"{scan}\"" + (settings.IsBatchScan() ? " --split" : ""))
+                    {
+                        UseShellExecute = false,
+                        CreateNoWindow = true
+                    };
+                    Process.Start(naps).WaitForExit();
+                    break;
+                case "ScanSnap":
+                    MainWindow.WriteLine("Numérisation avec ScanSnap");
+                    if (UtilsScanSnap.ThreadScan() == null)
+                        throw new Exception("ScanSnap Manager est introuvable.");
+                    // ScanSnap Manager saves into the scan folder; wait until it has written every file.
+                    while (!folder.GetFiles().Any() || folder.GetFiles().Any(Utils.IsFileLocked))
+                        Thread.Sleep(1000);
+                    break;
+                default:
+                    throw new Exception($"Type de numérisation inconnu : \"{settings.GetScanType()}\" (NAPS2 ou ScanSnap).");
+            }
+
+            foreach (var file in folder.GetFiles())
+            {
+                MainWindow.WriteLine($"Envoi de {file.Name} à LifelineWeb");
+                Upload($"{path}/{file.Name}", file.FullName);
+                file.Delete();
+            }
+            MainWindow.WriteLine("Numérisation terminée");
         }
 
         public static void HandleWorklistCommand(string[] args)
