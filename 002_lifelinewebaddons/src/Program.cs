@@ -6,6 +6,7 @@ using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -176,7 +177,19 @@ namespace lifelineweb_addons
 
         public static void HandleWorklistCommand(string[] args)
         {
-            throw new NotImplementedException();
+            var path = GetLinkPath(args);
+            var settings = MainWindow.AppSettings;
+
+            MainWindow.WriteLine($"Téléchargement de la fiche GDT {path}");
+            var gdt = Download(path);
+            var patient = GdtUtils.GetFieldValue(Encoding.UTF8.GetString(gdt), "3000") ?? throw new Exception("La fiche GDT ne contient pas de numéro de patient (champ 3000).");
+            var folder = Directory.CreateDirectory(settings.GetWorklistPath());
+            File.WriteAllBytes(Path.Combine(folder.FullName, patient + ".gdt"), gdt);
+            MainWindow.WriteLine($"Patient {patient} ajouté à la liste de travail");
+
+            var examProgram = settings.GetEolysPath() ?? settings.GetCardioSoftPath() ?? throw new Exception("Aucun programme d'examen (Eolys ou CardioSoft) n'est installé.");
+            Process.Start(examProgram);
+            MainWindow.WriteLine($"Démarrage de {examProgram}");
         }
     }
 }
