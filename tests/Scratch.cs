@@ -18,12 +18,11 @@ namespace lifelineweb_addons.Tests
     {
         public static string Stubs { get; } = FindStubs(AppDomain.CurrentDomain.BaseDirectory);
 
-        public static string Start()
+        public static void Start()
         {
             var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lifelineweb-tests", Guid.NewGuid().ToString("N")));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "appsettings.json"), Path.Combine(directory.FullName, @"C:\lifelineweb\addons\appsettings.json"));
             Directory.SetCurrentDirectory(directory.FullName);
-            return directory.FullName;
         }
 
         public static void Install(string url, string password, string winWordPath = "")
