@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 namespace lifelineweb_addons.Tests
@@ -21,6 +24,15 @@ namespace lifelineweb_addons.Tests
             var credentials = settings.GetCredentials();
             Assert.Equal("ann", credentials.Username);
             Assert.Equal("se:cret", credentials.Password);
+        }
+
+        [Fact]
+        public void InstallWithoutPasswordFailsSoTheInstallerRollsBack()
+        {
+            Scratch.Start();
+            // Closes the error box that InstallHelper shows before it fails.
+            using (new System.Threading.Timer(_ => Application.OpenForms.Cast<Form>().Where(form => form.Text == "Erreur").ToList().ForEach(form => form.BeginInvoke(new Action(form.Close))), null, 1000, 500))
+                Assert.ThrowsAny<Exception>(() => InstallHost.Program.Main(new[] { "/LIFELINEWEBURL=http://127.0.0.1:8085", "/LIFELINEUSERNAME=ann" }));
         }
 
         [Fact]

@@ -110,9 +110,9 @@ namespace InstallHelper
                 if (!string.IsNullOrEmpty(ex.StackTrace))
                     message += "\n" + new StackTrace(ex, true).ToString();
                 MessageBox.Show(message, "Erreur", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
-                // The stack trace is shown to the user before rollback. Rollback is called from
-                // inside the install step, and base.OnAfterInstall still runs afterwards.
-                Rollback(savedState);
+                // The stack trace is shown to the user, then the installer is told, so that it
+                // rolls the installation back instead of committing it.
+                throw new InstallException(ex.Message, ex);
             }
             base.OnAfterInstall(savedState);
         }

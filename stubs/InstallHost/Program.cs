@@ -26,8 +26,16 @@ namespace InstallHost
                 RaiseOnMono(installer, "OnAfterUninstall", savedState);
                 return;
             }
-            installer.Install(savedState);
-            RaiseOnMono(installer, "OnAfterInstall", savedState);
+            try
+            {
+                installer.Install(savedState);
+                RaiseOnMono(installer, "OnAfterInstall", savedState);
+            }
+            catch (Exception)
+            {
+                installer.Rollback(savedState);
+                throw;
+            }
             installer.Commit(savedState);
         }
 
