@@ -116,7 +116,7 @@ namespace lifelineweb_addons
                     // A failed start is ignored, and the window check below decides the outcome.
                     try
                     {
-                        Process.Start(ssHomePath);
+                        Process.Start(ssHomePath)?.Dispose();
 
                         // Polls ten times at 500 ms intervals, so it waits about five seconds for
                         // the window before giving up.
@@ -182,18 +182,20 @@ namespace lifelineweb_addons
             if (pfuSsMonSdkPath == null)
                 return -1;
 
-            var process = new Process
+            using (var process = new Process
             {
                 StartInfo =
                 {
                     FileName = pfuSsMonSdkPath,
                     Arguments = "\"" + iniPath + "\""
                 }
-            };
-            process.Start();
-            process.WaitForExit();
+            })
+            {
+                process.Start();
+                process.WaitForExit();
 
-            return process.ExitCode;
+                return process.ExitCode;
+            }
         }
 
         // mensaje Start.Scan
