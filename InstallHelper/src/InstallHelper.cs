@@ -16,15 +16,15 @@ namespace InstallHelper
     {
         public InstallHelper()
         {
-            this.Committed += new InstallEventHandler(MyInstaller_Committed);
-            this.Committing += new InstallEventHandler(MyInstaller_Committing);
+            this.Committed += new InstallEventHandler(InstallHelper_Committed);
+            this.Committing += new InstallEventHandler(InstallHelper_Committing);
         }
 
-        private void MyInstaller_Committing(object sender, InstallEventArgs e)
+        private void InstallHelper_Committing(object sender, InstallEventArgs e)
         {
         }
 
-        private void MyInstaller_Committed(object sender, InstallEventArgs e)
+        private void InstallHelper_Committed(object sender, InstallEventArgs e)
         {
         }
 
