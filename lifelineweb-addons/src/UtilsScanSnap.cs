@@ -102,13 +102,10 @@ namespace lifelineweb_addons
 
         public static int? ThreadScan()
         {
-            IntPtr HANDLE;
             int result = 0;
-            HANDLE = IntPtr.Zero;
+            IntPtr hWnd = FindWindow("ScanSnap Manager MainWndClass", null);
 
-            HANDLE = FindWindow("ScanSnap Manager MainWndClass", null);
-
-            if (HANDLE == IntPtr.Zero)
+            if (hWnd == IntPtr.Zero)
             {
                 string ssHomePath = GetSsHomePath();
                 if (!string.IsNullOrEmpty(ssHomePath))
@@ -124,8 +121,8 @@ namespace lifelineweb_addons
                         {
                             Thread.Sleep(500);
 
-                            HANDLE = FindWindow("ScanSnap Manager MainWndClass", null);
-                            if (HANDLE != IntPtr.Zero)
+                            hWnd = FindWindow("ScanSnap Manager MainWndClass", null);
+                            if (hWnd != IntPtr.Zero)
                                 break;
                         }
                     }
@@ -135,13 +132,13 @@ namespace lifelineweb_addons
                     }
                 }
 
-                if (HANDLE == IntPtr.Zero)
+                if (hWnd == IntPtr.Zero)
                 {
                     return null;
                 }
             }
             // En 64 bits el método de invocado < SendMessage > no funciona. Algo le pasa al < SS_SCAN > strSCAN
-            if (Environment.Is64BitProcess == true)
+            if (Environment.Is64BitProcess)
             {
                 // Three commands run in order, each from a freshly written file. The file is
                 // deleted after each one so no keys carry over into the next command. Only the
@@ -167,7 +164,7 @@ namespace lifelineweb_addons
             else
             {
                 // 32 bits: útilizar el método SendMessage() e invocación de FindWindow.
-                SendStartScan(HANDLE);
+                SendStartScan(hWnd);
             }
             return result;
         }
@@ -215,7 +212,7 @@ namespace lifelineweb_addons
             // in zero-padded and must be shorter than that.
             strSCAN.AppName = new byte[255];
 
-            byte[] appNameBytes = System.Text.Encoding.ASCII.GetBytes("LifelinewebAddons");
+            byte[] appNameBytes = Encoding.ASCII.GetBytes("LifelinewebAddons");
             Array.Copy(appNameBytes, strSCAN.AppName, appNameBytes.Length);
 
             // WM_COPYDATA data only has to live for the synchronous SendMessage call, so the
@@ -239,7 +236,7 @@ namespace lifelineweb_addons
             // query fails, and a key that was opened is always closed.
             string subKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\PfuSsMon.exe";
             UIntPtr phkResult;
-            const uint KEY_READ = 131097u;
+            const uint KEY_READ = 0x20019u;
             if (RegOpenKeyEx(HKEY_LOCAL_MACHINE, subKey, 0u, KEY_READ, out phkResult) == 0)
             {
                 // nSize is a byte count, and the call updates it to the length actually read.
@@ -270,16 +267,16 @@ namespace lifelineweb_addons
         {
             string subKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\PfuSsMonSdk.exe";
             UIntPtr phkResult;
-            const uint KEY_READ = 131097u;
+            const uint KEY_READ = 0x20019u;
             if (RegOpenKeyEx(HKEY_LOCAL_MACHINE, subKey, 0u, KEY_READ, out phkResult) == 0)
             {
                 uint nSize = 1024u;
                 uint type;
                 string path = null;
-                StringBuilder strSsHomePath = new StringBuilder((int)nSize);
-                if (RegQueryValueEx(phkResult, "", IntPtr.Zero, out type, strSsHomePath, ref nSize) == 0)
+                StringBuilder strPfuSsMonSdkPath = new StringBuilder((int)nSize);
+                if (RegQueryValueEx(phkResult, "", IntPtr.Zero, out type, strPfuSsMonSdkPath, ref nSize) == 0)
                 {
-                    path = strSsHomePath.ToString();
+                    path = strPfuSsMonSdkPath.ToString();
                 }
                 RegCloseKey(phkResult);
                 return path;
